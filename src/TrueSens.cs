@@ -532,8 +532,6 @@ namespace TrueSens
             // Cleared before the range is restored, so any onValueChanged it fires is ignored by
             // Slid.
             applied = false;
-            for (int i = 0; i < slider.onValueChanged.GetPersistentEventCount(); i++)
-                slider.onValueChanged.SetPersistentListenerState(i, UnityEventCallState.RuntimeOnly);
             foreach (var g in hidden) if (g != null) g.enabled = true;
             hidden.Clear();
             if (moved)
@@ -550,6 +548,9 @@ namespace TrueSens
             // The game's saved value is used, or the slider's current value when nothing is saved
             // under that key.
             slider.SetValueWithoutNotify(UnityEngine.PlayerPrefs.GetFloat(PrefKey(), slider.value));
+            // The game's listeners come back only now, so the clamp above can't save over its value.
+            for (int i = 0; i < slider.onValueChanged.GetPersistentEventCount(); i++)
+                slider.onValueChanged.SetPersistentListenerState(i, UnityEventCallState.RuntimeOnly);
             if (label != null && labelBefore != null) label.text = labelBefore;
             // After re-enabling, the game's figure is redrawn from the restored slider.
             if (gameText != null) { gameText.enabled = true; ((ChangeTextValue)(object)gameText).ChangeIntValue(slider); }
