@@ -21,8 +21,8 @@ public static class Host
         new[] { "Toggle Two Axis", "toggleTwoAxis" },
     };
 
-    // The game's font; it has no ☻.
-    public static readonly TMP_FontAsset Font = new TMP_FontAsset { characters = " .0123456789:()abcdefghijklmnopqrstuvwxyzABCDEFGHIJKLMNOPQRSTUVWXYZ" };
+    // The game's font, here without a ☻.
+    public static readonly TMP_FontAsset Font = new TMP_FontAsset();
 
     public static void LoadPlugin() { new GameObject("BepInEx_Manager").AddComponent<TrueSens.Plugin>(); }
 

@@ -6,7 +6,7 @@ using UnityEngine.UI;
 
 namespace TMPro
 {
-    public enum FontStyles { Normal, Bold }
+    public enum FontStyles { Normal }
     public enum TextAlignmentOptions { Center, MidlineLeft }
 
     public class TMP_FontAsset

@@ -51,7 +51,7 @@ namespace UnityEngine
     public sealed class GameObject : Object
     {
         internal readonly List<Component> components = new List<Component>();
-        public bool activeSelf { get; private set; } = true;
+        bool activeSelf = true;
         public Transform transform { get; }
 
         public GameObject(string name, params Type[] types)
@@ -61,7 +61,7 @@ namespace UnityEngine
             foreach (var t in types.Where(t => !typeof(Transform).IsAssignableFrom(t))) AddComponent(t);
         }
 
-        public bool activeInHierarchy { get { return activeSelf && (transform.parent == null || transform.parent.gameObject.activeInHierarchy); } }
+        internal bool activeInHierarchy { get { return activeSelf && (transform.parent == null || transform.parent.gameObject.activeInHierarchy); } }
 
         public T AddComponent<T>() where T : Component { return (T)AddComponent(typeof(T)); }
 
