@@ -120,9 +120,9 @@ namespace TrueSens
                     return;
                 }
 
-                // A comma counts as a decimal point, but only when '.' is allowed and none has
-                // been typed yet.
-                if (c == ',' && allowed.IndexOf('.') >= 0 && typed.IndexOf('.') < 0)
+                // A comma counts as a decimal point, but only when '.' is allowed, none has
+                // been typed yet and there is room for it.
+                if (c == ',' && allowed.IndexOf('.') >= 0 && typed.Length < 7 && typed.IndexOf('.') < 0)
                 {
                     typed += ".";
                     continue;
