@@ -348,7 +348,7 @@ namespace TrueSens
         private Slider                       slider;
         private TextMeshProUGUI              label;
         private TextMeshProUGUI              value;
-        private Behaviour                    gameText;
+        private ChangeTextValue              gameText;
 
         private string  labelBefore;
         private float   minBefore, maxBefore;
@@ -553,7 +553,7 @@ namespace TrueSens
                 slider.onValueChanged.SetPersistentListenerState(i, UnityEventCallState.RuntimeOnly);
             if (label != null && labelBefore != null) label.text = labelBefore;
             // After re-enabling, the game's figure is redrawn from the restored slider.
-            if (gameText != null) { gameText.enabled = true; ((ChangeTextValue)(object)gameText).ChangeIntValue(slider); }
+            if (gameText != null) { gameText.enabled = true; gameText.ChangeIntValue(slider); }
         }
 
         private string PrefKey()
