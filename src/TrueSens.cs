@@ -90,7 +90,7 @@ namespace TrueSens
             // Worked example: 30 cm/360 at 800 DPI gives 9144 / (30 × 800) = 0.381. Doubling
             // either the DPI or the cm/360 halves the result. The Max calls keep the divisor at
             // 100 or more, even if a config file holds zero or a negative value.
-            return 9144f / (Mathf.Max(1f, Cm360.Value) * Mathf.Max(100, Dpi.Value));
+            return 9144f / (Mathf.Max(MinCm, Cm360.Value) * Mathf.Max(100, Dpi.Value));
         }
 
         private static void Report()
@@ -473,7 +473,7 @@ namespace TrueSens
                 // The cm/360 slider runs to 100; larger values can be typed in.
                 if (kind == SettingsMenu.Kind.Cm)
                 {
-                    slider.minValue = 1f;
+                    slider.minValue = Plugin.MinCm;
                     // Worked example: a cm/360 of 120 puts the thumb at the end of the track. The
                     // setting stays 120, because busy blocks the clamp from being saved.
                     slider.maxValue = 100f;
@@ -589,9 +589,9 @@ namespace TrueSens
                 // Cm rounds to tenths (27.46 → 27.5), the multipliers to hundredths, and DPI to
                 // whole numbers. All are clamped. Sens has no case, so its row never changes a
                 // setting.
-                case SettingsMenu.Kind.Cm:     Plugin.Cm360.Value     = Mathf.Clamp(Mathf.Round(v * 10f) / 10f, 1f, 150f); break;
-                case SettingsMenu.Kind.Ads:    Plugin.AdsMult.Value   = Mathf.Clamp(Mathf.Round(v * 100f) / 100f, 0.1f, 3f); break;
-                case SettingsMenu.Kind.Scoped: Plugin.ScopedMult.Value = Mathf.Clamp(Mathf.Round(v * 100f) / 100f, 0.1f, 3f); break;
+                case SettingsMenu.Kind.Cm:     Plugin.Cm360.Value     = Mathf.Clamp(Mathf.Round(v * 10f) / 10f, Plugin.MinCm, Plugin.MaxCm); break;
+                case SettingsMenu.Kind.Ads:    Plugin.AdsMult.Value   = Mathf.Clamp(Mathf.Round(v * 100f) / 100f, Plugin.MinMult, Plugin.MaxMult); break;
+                case SettingsMenu.Kind.Scoped: Plugin.ScopedMult.Value = Mathf.Clamp(Mathf.Round(v * 100f) / 100f, Plugin.MinMult, Plugin.MaxMult); break;
                 case SettingsMenu.Kind.Dpi:    Plugin.Dpi.Value       = Mathf.Clamp(Mathf.RoundToInt(v), 100, 32000); break;
             }
         }
