@@ -138,8 +138,7 @@ namespace TrueSens
             // The game's values are saved before they are overwritten. _swapped is set only after
             // that, so the postfix restores only what this prefix actually swapped.
             _sens = s.mouseSensitivity; _sensX = s.horizontalSensitivity; _sensY = s.verticalSensitivity;
-            float t = HipSens();
-            s.mouseSensitivity = s.horizontalSensitivity = s.verticalSensitivity = t;
+            s.mouseSensitivity = s.horizontalSensitivity = s.verticalSensitivity = HipSens();
             _swapped = true;
         }
 
@@ -385,7 +384,7 @@ namespace TrueSens
             {
                 gameText = g;
                 // Falls back to the first child text when the game's textMesh field is empty.
-                value = HarmonyLib.Traverse.Create(g).Field("textMesh")
+                value = Traverse.Create(g).Field("textMesh")
                               .GetValue<TextMeshProUGUI>() ?? g.GetComponentInChildren<TextMeshProUGUI>(true);
             }
             label = SettingsMenu.FindLabel(s.transform.parent, IsLabel);
@@ -547,7 +546,7 @@ namespace TrueSens
             slider.minValue = minBefore; slider.maxValue = maxBefore; slider.wholeNumbers = wholeBefore;
             // The game's saved value is used, or the slider's current value when nothing is saved
             // under that key.
-            slider.SetValueWithoutNotify(UnityEngine.PlayerPrefs.GetFloat(PrefKey(), slider.value));
+            slider.SetValueWithoutNotify(PlayerPrefs.GetFloat(PrefKey(), slider.value));
             // The game's listeners come back only now, so the clamp above can't save over its value.
             for (int i = 0; i < slider.onValueChanged.GetPersistentEventCount(); i++)
                 slider.onValueChanged.SetPersistentListenerState(i, UnityEventCallState.RuntimeOnly);
