@@ -120,17 +120,12 @@ namespace TrueSens
                     return;
                 }
 
-                // A comma counts as a decimal point, but only when '.' is allowed, none has
-                // been typed yet and there is room for it.
-                if (c == ',' && allowed.IndexOf('.') >= 0 && typed.Length < 7 && typed.IndexOf('.') < 0)
-                {
-                    typed += ".";
-                    continue;
-                }
+                // A comma counts as a decimal point, under the same rules as a typed '.'.
+                char key = c == ',' ? '.' : c;
 
                 // At most 7 characters and a single '.'.
-                if (allowed.IndexOf(c) >= 0 && typed.Length < 7 && (c != '.' || typed.IndexOf('.') < 0))
-                    typed += c;
+                if (allowed.IndexOf(key) >= 0 && typed.Length < 7 && (key != '.' || typed.IndexOf('.') < 0))
+                    typed += key;
             }
 
             Draw();
